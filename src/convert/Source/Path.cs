@@ -21,7 +21,7 @@ namespace Library.IO {
 					list.Add(s);
 				}
 			}
-			return string.Join(@"\", list);
+			return string.Join(System.IO.Path.DirectorySeparatorChar, list);
 		}
 
 		public static string Combine(IEnumerable<string> elements) {

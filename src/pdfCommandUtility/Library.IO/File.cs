@@ -492,27 +492,27 @@ namespace Library.IO
 		/// </summary>
 		/// <param name="sourceFileName">コピー元ファイル名</param>
 		/// <param name="destinationFileName">コピー先ファイル名またはフォルダー名</param>
-		/// <param name="behaviorWhenFileExists">コピー先ファイル既存時の挙動</param>
-		/// <param name="destinationType">コピー先タイプ</param>
+		/// <param name="fileBehavior">コピー先ファイル既存時の挙動</param>
+		/// <param name="destType">コピー先タイプ</param>
 		/// <param name="sequenceNoSuffixFormatWhenFileExists">連番の接尾辞書式</param>
 		/// <returns>結果情報</returns>
 		public static Result Copy( string sourceFileName , 
 			string destinationFileName , 
-			BehaviorWhenFileExists behaviorWhenFileExists = BehaviorWhenFileExists.SeqNo , 
-			DestinationType destinationType = DestinationType.File , 
+			BehaviorWhenFileExists fileBehavior = BehaviorWhenFileExists.SeqNo , 
+			DestinationType destType = DestinationType.File , 
 			string sequenceNoSuffixFormatWhenFileExists = null )
 		{
 			Exception exception = null;
 			var overwriteMode = false;
 			var destinationBackupFileName = @"";
 
-			if ( !Enum.IsDefined( typeof( BehaviorWhenFileExists ) , behaviorWhenFileExists ) )
+			if ( !Enum.IsDefined( typeof( BehaviorWhenFileExists ) , fileBehavior ) )
 			{
-				throw new Exception( $"「コピー先ファイル既存時の挙動」に使用できない値が指定されています。 {behaviorWhenFileExists}" );
+				throw new Exception( $"「コピー先ファイル既存時の挙動」に使用できない値が指定されています。 {fileBehavior}" );
 			}
-			if ( !Enum.IsDefined( typeof( DestinationType ) , destinationType ) )
+			if ( !Enum.IsDefined( typeof( DestinationType ) , destType ) )
 			{
-				throw new Exception( $"「コピー先タイプ」に使用できない値が指定されています。 {destinationType}" );
+				throw new Exception( $"「コピー先タイプ」に使用できない値が指定されています。 {destType}" );
 			}
 			if ( string.IsNullOrEmpty( sequenceNoSuffixFormatWhenFileExists ) )
 			{
@@ -543,7 +543,7 @@ namespace Library.IO
 			}
 
 			// コピー先がフォルダーの場合は、フォルダーにファイル名を結合する
-			if ( destinationType == DestinationType.Folder )
+			if ( destType == DestinationType.Folder )
 			{
 				destinationFileName = Path.Combine( destinationFileName , System.IO.Path.GetFileName( sourceFileName ) );
 			}
@@ -574,7 +574,7 @@ namespace Library.IO
 			}
 
 			// コピー先ファイル既存時の挙動
-			switch ( behaviorWhenFileExists )
+			switch ( fileBehavior )
 			{
 				case BehaviorWhenFileExists.SeqNo:
 					var wkDestinationFileNoBase = System.IO.Path.GetFileNameWithoutExtension( destinationFileName );
