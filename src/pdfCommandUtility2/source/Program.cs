@@ -1525,7 +1525,7 @@ namespace pdfCommandUtility2
                             {
                                 return value;
                             }
-                            ts = ts - new TimeSpan(9, 0, 0);
+                            ts = new TimeSpan(9, 0, 0) * ((pm == "-") ? -1 : 1) - ts;
                             dt = dt.Add(ts * ((pm == "-") ? -1 : 1));
                         }
                         return dt.ToString("yyyy/MM/dd HH:mm:ss");
