@@ -2670,7 +2670,7 @@ namespace pdfCommandUtility2
 
                         // 削除対象一時ファイル名一覧ファイルが書かれた別プロセスを起動して、本プロセスは終了
                         var processFileName = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                        processFileName = Path.Combine(Path.GetDirectoryName(processFileName)!, Path.GetFileNameWithoutExtension(processFileName) + ".exe");
+                        processFileName = Path.Combine(Path.GetDirectoryName(processFileName)!, Path.GetFileNameWithoutExtension(processFileName) + (OperatingSystem.IsWindows() ? ".exe" : ""));
                         var psi = new ProcessStartInfo { FileName = processFileName, Arguments = $"-{Program.SWITCH_REMOVE_TEMPORARY_FILENAME_LIST_FILENAME} \"{tempFileName}\" -{Program.SWITCH_REMOVE_TEMPORARY_FILE_DELAY} {Program.RemoveTemporaryFileDelay}" + ((debug) ? " -debug" : "") };
                         psi.UseShellExecute = false;
                         if (debug && (debugLog != null))
