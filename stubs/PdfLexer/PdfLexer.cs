@@ -56,12 +56,17 @@ namespace PdfLexer.DOM
             }
 
             // The Info entries as they were: PdfPig writes each character of a name as one byte, so a key goes as its UTF-8 bytes.
+            var entries = source?.Information.DocumentInformationDictionary?.Data ?? new Dictionary<string, IToken>();
             var info = builder.DocumentInformation;
-            info.Producer = null;
-            builder.IncludeDocumentInformation = source?.Information.DocumentInformationDictionary.Data.Count > 0;
-            foreach (var (key, token) in source?.Information.DocumentInformationDictionary.Data ?? new Dictionary<string, IToken>())
+            info.Producer = null!;
+            builder.IncludeDocumentInformation = entries.Count > 0;
+            foreach (var (key, token) in entries)
             {
                 var value = token switch { StringToken s => s.Data, HexToken h => h.Data, NameToken n => n.Data, NumericToken n => n.Data.ToString(), _ => null };
+                if (value == null)
+                {
+                    continue;
+                }
                 switch (key)
                 {
                     case "Title": info.Title = value; break;
@@ -72,12 +77,7 @@ namespace PdfLexer.DOM
                     case "Producer": info.Producer = value; break;
                     case "CreationDate": info.CreationDate = value; break;
                     case "ModDate": info.ModifiedDate = value; break;
-                    default:
-                        if (value != null)
-                        {
-                            info.CustomMetadata[System.Text.Encoding.Latin1.GetString(System.Text.Encoding.UTF8.GetBytes(key))] = value;
-                        }
-                        break;
+                    default: info.CustomMetadata[System.Text.Encoding.Latin1.GetString(System.Text.Encoding.UTF8.GetBytes(key))] = value; break;
                 }
             }
             System.IO.File.WriteAllBytes(path, builder.Build());
