@@ -142,6 +142,7 @@ namespace Library
                 }
                 switch (c)
                 {
+                case '\t':
                 case ' ':
                     commandParameterIndex = n + 1;
                     continue;
