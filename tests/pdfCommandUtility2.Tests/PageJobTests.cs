@@ -34,7 +34,7 @@ public class PageJobTests
         Assert.Equal(2, document.NumberOfPages);
         Assert.Empty(document.GetPage(1).GetImages());
         Assert.Equal("Page two", document.GetPage(2).Text);
-        var bounds = Assert.Single(document.GetPage(2).GetImages()).Bounds;
+        var bounds = Assert.Single(document.GetPage(2).GetImages()).BoundingBox;
         // x: 20 mm and the program's 9.3 point adjustment; y: 30 mm from the top of an 842 point page.
         Assert.Equal(20 / 25.4 * 72 + 9.3, bounds.Left, 1);
         Assert.Equal(842 - 30 / 25.4 * 72, bounds.Top, 1);

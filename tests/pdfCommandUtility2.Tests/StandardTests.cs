@@ -90,18 +90,18 @@ public class StandardTests
     }
 
     [Fact]
-    public void ASecondLockWaitsForTheFirstAndTheLockFileGoes()
+    public async Task ASecondLockWaitsForTheFirstAndTheLockFileGoes()
     {
         var lockFile = Path.Combine(Tool.NewFolder(), "sub", ".lock");
         var first = new Standard.Lock(lockFile);
 
         var second = Task.Run(() => new Standard.Lock(lockFile));
-        Thread.Sleep(500);
+        await Task.Delay(500);
         Assert.False(second.IsCompleted);
         first.Dispose();
 
-        Assert.True(second.Wait(5000));
-        second.Result.Dispose();
+        Assert.Same(second, await Task.WhenAny(second, Task.Delay(5000)));
+        (await second).Dispose();
         Assert.False(File.Exists(lockFile));
     }
 
