@@ -12,6 +12,15 @@ public class PageJobTests
 
     private string MakePdf(string name, params string[] pages) => Tool.MakePdf(InFolder(name), pages);
 
+    // Each "name:page text,page text" is a file holding those pages.
+    private void AssertFiles(string[] expected)
+    {
+        foreach (var (name, pages) in expected.Select(item => (item.Split(':')[0], item.Split(':')[1].Split(','))))
+        {
+            Assert.Equal(pages, Tool.PageTexts(InFolder(name)));
+        }
+    }
+
     // 40 x 20 pixels at 72 pixels per inch: 40 x 20 points.
     private void MakePng(string name)
     {
@@ -80,10 +89,7 @@ public class PageJobTests
         var (exitCode, _) = Tool.Run(folder, ["-pf", "a.pdf", "-pnf", "out_$1.pdf", "-pntm", @"No\.\s(\w)(\d)", .. controlBreak]);
 
         Assert.Equal(0, exitCode);
-        foreach (var (name, pages) in expected.Select(item => (item.Split(':')[0], item.Split(':')[1].Split(','))))
-        {
-            Assert.Equal(pages, Tool.PageTexts(InFolder(name)));
-        }
+        AssertFiles(expected);
     }
 
     [Theory]
@@ -107,10 +113,7 @@ public class PageJobTests
         var (exitCode, _) = Tool.Run(folder, ["-pf", "a.pdf", "-pnf", "base.pdf", "-pnap", .. pagesPerFile]);
 
         Assert.Equal(0, exitCode);
-        foreach (var (name, pages) in expected.Select(item => (item.Split(':')[0], item.Split(':')[1].Split(','))))
-        {
-            Assert.Equal(pages, Tool.PageTexts(InFolder(name)));
-        }
+        AssertFiles(expected);
         Assert.Equal(expected.Length + 1, Directory.GetFiles(folder).Length);
     }
 
