@@ -97,7 +97,7 @@ namespace Library
                 {
                     try
                     {
-                        mStream = new FileStream(mFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                        mStream = new FileStream(mFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose);
                     }
                     catch
                     {
@@ -121,7 +121,6 @@ namespace Library
                 try
                 {
                     mStream?.Dispose();
-                    System.IO.File.Delete(mFileName);
                 }
                 catch { }
             }
@@ -185,7 +184,7 @@ namespace Library
                             }
                         }
                         mStdinMemoryStream.Position = 0;
-                        mInputEncoding = encodingDetector(mStdinMemoryStream);
+                        mInputEncoding = encodingDetector(mStdinMemoryStream) ?? Encoding.Default;
                         mStdinMemoryStream.Position = 0;
                         mStdinStreamReader = new StreamReader(mStdinMemoryStream, mInputEncoding ?? Encoding.Default);
                         Console.SetIn(mStdinStreamReader);

@@ -254,7 +254,7 @@ namespace Library
                     break;
                 }
             }
-            if (0 < work.Length)
+            if (0 < work.Length || command.EndsWith('\"'))
             {
                 ret.Add(work.ToString());
             }

@@ -159,6 +159,7 @@ public class LibraryIOTests
         Assert.Equal(".json", LibraryPath.GetExtension("dir/.config.json"));
         Assert.Equal("", LibraryPath.GetExtension("dir/.bashrc"));
         Assert.Equal("", LibraryPath.GetExtension("Makefile"));
+        Assert.Equal("", LibraryPath.GetExtension("dir.d/Makefile"));
         Assert.Equal("a.tar", LibraryPath.GetFileNameWithoutExtension("dir/a.tar.gz"));
         Assert.Equal(".bashrc", LibraryPath.GetFileNameWithoutExtension(".bashrc"));
         Assert.Equal(@"C:\x", LibraryPath.CapitalizeDriveLetter(@"c:\x"));

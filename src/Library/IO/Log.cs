@@ -79,6 +79,7 @@ namespace Library.IO
         /// <param name="fileName">出力ファイル名</param>
         public void FileName(string fileName)
         {
+            this.writer?.Dispose();
             this.writer = new System.IO.StreamWriter(fileName, true, new System.Text.UTF8Encoding())
             {
                 NewLine = "\n",

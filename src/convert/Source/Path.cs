@@ -17,7 +17,7 @@ namespace Library.IO {
 				if (0 < i) {
 					s = s.TrimStart('\\', '/');
 				}
-				if (0 < s.Length) {
+				if (0 < s.Length || (0 == i && 0 < element.Length)) {
 					list.Add(s);
 				}
 			}
@@ -40,7 +40,7 @@ namespace Library.IO {
 			return fileName.Substring(0, fileName.Length - s.Length);
 		}
 
-		static readonly Regex mReExtension = new(@"(?<!(?:^|[\\/])\.*)\.[^\.]*$");
+		static readonly Regex mReExtension = new(@"(?<!(?:^|[\\/])\.*)\.[^\.\\/]*$");
 
 		public static string GetExtension(string fileName) {
 			Match match = mReExtension.Match(fileName);

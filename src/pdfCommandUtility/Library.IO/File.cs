@@ -281,6 +281,7 @@ namespace Library.IO
 						// UTF-8-C
 						offset1 = 0;
 						offset2 = 1;
+						fileStream.Seek( 3 , SeekOrigin.Begin );
 					}
 				}
 				if ( offset1 < 0 && 1 < readSize )
@@ -291,12 +292,14 @@ namespace Library.IO
 						//UTF-16
 						offset1 = 0;
 						offset2 = 2;
+						fileStream.Seek( 2 , SeekOrigin.Begin );
 					}
 					else if ( bom[0] == 0xfe && bom[1] == 0xff )
 					{
 						// UTF-16
 						offset1 = 1;
 						offset2 = 2;
+						fileStream.Seek( 2 , SeekOrigin.Begin );
 					}
 				}
 				if ( offset1 < 0 )
