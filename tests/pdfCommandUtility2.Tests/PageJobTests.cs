@@ -44,8 +44,8 @@ public class PageJobTests
         Assert.Empty(document.GetPage(1).GetImages());
         Assert.Equal("Page two", document.GetPage(2).Text);
         var bounds = Assert.Single(document.GetPage(2).GetImages()).BoundingBox;
-        // x: 20 mm and the program's 9.3 point adjustment; y: 30 mm from the top of an 842 point page.
-        Assert.Equal(20 / 25.4 * 72 + 9.3, bounds.Left, 1);
+        // x: 20 mm less the 9.3 points that text extraction adds; y: 30 mm from the top of an 842 point page.
+        Assert.Equal(20 / 25.4 * 72 - 9.3, bounds.Left, 1);
         Assert.Equal(842 - 30 / 25.4 * 72, bounds.Top, 1);
         Assert.Equal(40, bounds.Width, 1);
         Assert.Equal(20, bounds.Height, 1);

@@ -1888,7 +1888,7 @@ namespace pdfCommandUtility2
 
                                     // 座標系 PDFファイル→左下が(0,0)
                                     //       ユーザーデータファイル→左上が(0,0)
-                                    var x = millimeterToPoint(item.X) + AdjustX;
+                                    var x = millimeterToPoint(item.X) - AdjustX;
                                     var y = pageHeight - height - millimeterToPoint(item.Y);
 
                                     if (debug && (debugLog != null))
@@ -2402,64 +2402,72 @@ namespace pdfCommandUtility2
                     var pageRotate = (int)page.Rotate;
                     var textExtractionResults = new List<(TextExtractionArea Area, string Text)>();
                     var wordReaderThreadEnd = false;
+                    Exception? wordReaderException = null;
 
                     // 読み取りが終わらない事があるため、別スレッドで実行してタイムアウトを監視する
                     new Thread(() =>
                     {
-                        var reader = new SimpleWordReader(document.Context, page, null);
-                        while (reader.Advance())
+                        try
                         {
-                            var (llx, lly, urx, ury) = reader.GetWordBoundingBox();
-                            if (debug && (debugLog != null))
+                            var reader = new SimpleWordReader(document.Context, page, null);
+                            while (reader.Advance())
                             {
-                                debugLog.WriteLine($"{llx}, {lly}, {urx}, {ury}: {reader.CurrentWord}");
-                            }
-                            if (urx < llx)
-                            {
-                                var temp = urx;
-                                urx = llx;
-                                llx = temp;
-                            }
-                            if (ury < lly)
-                            {
-                                var temp = ury;
-                                ury = lly;
-                                lly = temp;
-                            }
+                                var (llx, lly, urx, ury) = reader.GetWordBoundingBox();
+                                if (debug && (debugLog != null))
+                                {
+                                    debugLog.WriteLine($"{llx}, {lly}, {urx}, {ury}: {reader.CurrentWord}");
+                                }
+                                if (urx < llx)
+                                {
+                                    var temp = urx;
+                                    urx = llx;
+                                    llx = temp;
+                                }
+                                if (ury < lly)
+                                {
+                                    var temp = ury;
+                                    ury = lly;
+                                    lly = temp;
+                                }
 
-                            // ページの回転を考慮して、左上を(0,0)とする座標に変換
-                            var width = 0f;
-                            var height = 0f;
-                            var x = 0f;
-                            var y = 0f;
-                            switch (pageRotate)
-                            {
-                                case 90:
-                                    width = ury - lly;
-                                    height = urx - llx;
-                                    x = lly + AdjustX;
-                                    y = llx;
-                                    break;
-                                case 180:
-                                    width = urx - llx;
-                                    height = ury - lly;
-                                    x = pageWidth - llx - width + AdjustX;
-                                    y = pageHeight - lly;
-                                    break;
-                                case 270:
-                                    width = ury - lly;
-                                    height = urx - llx;
-                                    x = pageWidth - lly - width + AdjustX;
-                                    y = pageHeight - llx;
-                                    break;
-                                default:
-                                    width = urx - llx;
-                                    height = ury - lly;
-                                    x = llx + AdjustX;
-                                    y = pageHeight - lly - height;
-                                    break;
+                                // ページの回転を考慮して、左上を(0,0)とする座標に変換
+                                var width = 0f;
+                                var height = 0f;
+                                var x = 0f;
+                                var y = 0f;
+                                switch (pageRotate)
+                                {
+                                    case 90:
+                                        width = ury - lly;
+                                        height = urx - llx;
+                                        x = lly + AdjustX;
+                                        y = llx;
+                                        break;
+                                    case 180:
+                                        width = urx - llx;
+                                        height = ury - lly;
+                                        x = pageWidth - llx - width + AdjustX;
+                                        y = pageHeight - lly;
+                                        break;
+                                    case 270:
+                                        width = ury - lly;
+                                        height = urx - llx;
+                                        x = pageWidth - lly - width + AdjustX;
+                                        y = pageHeight - llx;
+                                        break;
+                                    default:
+                                        width = urx - llx;
+                                        height = ury - lly;
+                                        x = llx + AdjustX;
+                                        y = pageHeight - lly - height;
+                                        break;
+                                }
+                                textExtractionResults.Add((new TextExtractionArea { X = x, Y = y, Width = width, Height = height }, reader.CurrentWord));
                             }
-                            textExtractionResults.Add((new TextExtractionArea { X = x, Y = y, Width = width, Height = height }, reader.CurrentWord));
+                        }
+                        catch (Exception ex)
+                        {
+                            wordReaderException = ex;
                         }
                         wordReaderThreadEnd = true;
                     }) { IsBackground = true }.Start();
@@ -2472,6 +2480,10 @@ namespace pdfCommandUtility2
                             break;
                         }
                         Thread.Sleep(IntervalExtractText);
+                    }
+                    if (wordReaderException != null)
+                    {
+                        throw wordReaderException;
                     }
                     if (!wordReaderThreadEnd)
                     {
@@ -2566,7 +2578,7 @@ namespace pdfCommandUtility2
                         }
                         if (!File.Exists(normalizedFileName) || (new FileInfo(normalizedFileName).Length <= 0))
                         {
-                            Result(24, $"{preMessage}qpdfモジュールによる正規化に失敗しました。(正規化されたPDFファイルが存在しません) '{pdfFileName}' '{normalizedFileName}'");
+                            Result(24, $"{preMessage}qpdfモジュールによる正規化に失敗しました。(正規化されたPDFファイルが存在しません) '{originalPdfFileName}' '{normalizedFileName}'");
                             return null;
                         }
 
@@ -2709,13 +2721,13 @@ namespace pdfCommandUtility2
                 var list = new List<string>();
                 foreach (var text in texts)
                 {
-                    list.Add(Regex.Replace(text, ".", m =>
+                    list.Add(Regex.Replace(text, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|.", m =>
                     {
-                        var c = (int)m.Groups[0].Value[0];
+                        var c = 1 < m.Groups[0].Value.Length ? char.ConvertToUtf32(m.Groups[0].Value, 0) : m.Groups[0].Value[0];
                         if (UnorderedMap.ContainsKey(c))
                         {
                             converted = true;
-                            return ((char)UnorderedMap[c]).ToString();
+                            return char.ConvertFromUtf32(UnorderedMap[c]);
                         }
                         return m.Groups[0].Value;
                     }));
