@@ -186,7 +186,7 @@ namespace Library
                         mStdinMemoryStream.Position = 0;
                         mInputEncoding = encodingDetector(mStdinMemoryStream) ?? Encoding.Default;
                         mStdinMemoryStream.Position = 0;
-                        mStdinStreamReader = new StreamReader(mStdinMemoryStream, mInputEncoding ?? Encoding.Default);
+                        mStdinStreamReader = new StreamReader(mStdinMemoryStream, mInputEncoding);
                         Console.SetIn(mStdinStreamReader);
                     }
                     else if (null != stdinEncoding && Console.InputEncoding != stdinEncoding)
