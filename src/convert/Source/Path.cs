@@ -1,4 +1,4 @@
-using System.Global;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Library.IO {
