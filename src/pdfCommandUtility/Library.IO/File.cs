@@ -495,27 +495,27 @@ namespace Library.IO
 		/// </summary>
 		/// <param name="sourceFileName">コピー元ファイル名</param>
 		/// <param name="destinationFileName">コピー先ファイル名またはフォルダー名</param>
-		/// <param name="fileBehavior">コピー先ファイル既存時の挙動</param>
-		/// <param name="destType">コピー先タイプ</param>
+		/// <param name="behaviorWhenFileExists">コピー先ファイル既存時の挙動</param>
+		/// <param name="destinationType">コピー先タイプ</param>
 		/// <param name="sequenceNoSuffixFormatWhenFileExists">連番の接尾辞書式</param>
 		/// <returns>結果情報</returns>
 		public static Result Copy( string sourceFileName , 
 			string destinationFileName , 
-			BehaviorWhenFileExists fileBehavior = BehaviorWhenFileExists.SeqNo , 
-			DestinationType destType = DestinationType.File , 
+			BehaviorWhenFileExists behaviorWhenFileExists = BehaviorWhenFileExists.SeqNo , 
+			DestinationType destinationType = DestinationType.File , 
 			string sequenceNoSuffixFormatWhenFileExists = null )
 		{
 			Exception exception = null;
 			var overwriteMode = false;
 			var destinationBackupFileName = @"";
 
-			if ( !Enum.IsDefined( typeof( BehaviorWhenFileExists ) , fileBehavior ) )
+			if ( !Enum.IsDefined( typeof( BehaviorWhenFileExists ) , behaviorWhenFileExists ) )
 			{
-				throw new Exception( $"「コピー先ファイル既存時の挙動」に使用できない値が指定されています。 {fileBehavior}" );
+				throw new Exception( $"「コピー先ファイル既存時の挙動」に使用できない値が指定されています。 {behaviorWhenFileExists}" );
 			}
-			if ( !Enum.IsDefined( typeof( DestinationType ) , destType ) )
+			if ( !Enum.IsDefined( typeof( DestinationType ) , destinationType ) )
 			{
-				throw new Exception( $"「コピー先タイプ」に使用できない値が指定されています。 {destType}" );
+				throw new Exception( $"「コピー先タイプ」に使用できない値が指定されています。 {destinationType}" );
 			}
 			if ( string.IsNullOrEmpty( sequenceNoSuffixFormatWhenFileExists ) )
 			{
@@ -546,7 +546,7 @@ namespace Library.IO
 			}
 
 			// コピー先がフォルダーの場合は、フォルダーにファイル名を結合する
-			if ( destType == DestinationType.Folder )
+			if ( destinationType == DestinationType.Folder )
 			{
 				destinationFileName = Path.Combine( destinationFileName , System.IO.Path.GetFileName( sourceFileName ) );
 			}
@@ -577,7 +577,7 @@ namespace Library.IO
 			}
 
 			// コピー先ファイル既存時の挙動
-			switch ( fileBehavior )
+			switch ( behaviorWhenFileExists )
 			{
 				case BehaviorWhenFileExists.SeqNo:
 					var wkDestinationFileNoBase = System.IO.Path.GetFileNameWithoutExtension( destinationFileName );

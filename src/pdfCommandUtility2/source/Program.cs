@@ -1300,8 +1300,8 @@ namespace pdfCommandUtility2
                                 try
                                 {
                                     Library.IO.File.Copy(jsonFileName, normalizedPdfFileName,
-                                        fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                        destType: Library.IO.File.DestinationType.File);
+                                        behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                        destinationType: Library.IO.File.DestinationType.File);
                                 }
                                 catch
                                 {
@@ -1404,8 +1404,8 @@ namespace pdfCommandUtility2
                                 try
                                 {
                                     Library.IO.File.Copy(jsonFileName, normalizedPdfFileName,
-                                        fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                        destType: Library.IO.File.DestinationType.File);
+                                        behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                        destinationType: Library.IO.File.DestinationType.File);
                                 }
                                 catch
                                 {
@@ -2082,8 +2082,8 @@ namespace pdfCommandUtility2
                                     if (saveCompleted)
                                     {
                                         Library.IO.File.Copy(tempFileName, paginationPdfFileName,
-                                            fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                            destType: Library.IO.File.DestinationType.File);
+                                            behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                            destinationType: Library.IO.File.DestinationType.File);
                                     }
                                     else
                                     {
@@ -2263,8 +2263,8 @@ namespace pdfCommandUtility2
                         if (incrementalSaveCompleted)
                         {
                             Library.IO.File.Copy(tempIncrementalFileName, pdfFileName,
-                                fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                destType: Library.IO.File.DestinationType.File);
+                                behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                destinationType: Library.IO.File.DestinationType.File);
                             if (debug && (debugLog != null))
                             {
                                 debugLog.WriteLine("インクリメンタルモードによる保存: " + tempIncrementalFileName + " → " + pdfFileName);
@@ -2293,8 +2293,8 @@ namespace pdfCommandUtility2
                     try
                     {
                         Library.IO.File.Copy(normalizedPdfFileName ?? pdfFileName, paginationResultIs1FileName,
-                            fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                            destType: Library.IO.File.DestinationType.File);
+                            behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                            destinationType: Library.IO.File.DestinationType.File);
                     }
                     catch
                     {
@@ -2322,8 +2322,8 @@ namespace pdfCommandUtility2
                         try
                         {
                             Library.IO.File.Copy(normalizedPdfFileName ?? pdfFileName, bundlePdfFileName,
-                                fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                destType: Library.IO.File.DestinationType.File);
+                                behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                destinationType: Library.IO.File.DestinationType.File);
                         }
                         catch
                         {
@@ -2344,8 +2344,8 @@ namespace pdfCommandUtility2
                             if (bundleSaveCompleted)
                             {
                                 Library.IO.File.Copy(tempBundleFileName, bundlePdfFileName,
-                                    fileBehavior: Library.IO.File.BehaviorWhenFileExists.Overwrite,
-                                    destType: Library.IO.File.DestinationType.File);
+                                    behaviorWhenFileExists: Library.IO.File.BehaviorWhenFileExists.Overwrite,
+                                    destinationType: Library.IO.File.DestinationType.File);
                             }
                             else
                             {
