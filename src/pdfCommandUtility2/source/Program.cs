@@ -38,8 +38,8 @@ namespace pdfCommandUtility2
                 PdfLexer.CMaps.AddKnownPdfCMaps();
 
                 // バージョン取得
-                var curproc = Assembly.GetExecutingAssembly();
-                var version = curproc.GetName().Version;
+                var assembly = Assembly.GetExecutingAssembly();
+                var version = assembly.GetName().Version;
 
                 //--------------------------------
                 // 引数解析
@@ -674,12 +674,12 @@ namespace pdfCommandUtility2
                 if (switches.ContainsKey(Program.SWITCH_ADD_CUSTOM_PROPERTY)
                         && (0 < switches[Program.SWITCH_ADD_CUSTOM_PROPERTY].Count))
                 {
-                    var lit = switches[Program.SWITCH_ADD_CUSTOM_PROPERTY];
-                    for (var i = 0; i < lit.Count; i += 2)
+                    var items = switches[Program.SWITCH_ADD_CUSTOM_PROPERTY];
+                    for (var i = 0; i < items.Count; i += 2)
                     {
                         // カスタムプロパティ
-                        var name = ((i + 0) < lit.Count) ? lit[i + 0] : null;
-                        var value = ((i + 1) < lit.Count) ? lit[i + 1] : null;
+                        var name = ((i + 0) < items.Count) ? items[i + 0] : null;
+                        var value = ((i + 1) < items.Count) ? items[i + 1] : null;
                         if ((name == null) || (value == null))
                         {
                             break;
@@ -1172,16 +1172,16 @@ namespace pdfCommandUtility2
                         || (0 < additionalCustomProperties.Count)
                         || (0 < removedCustomPropertyNames.Count))
                 {
-                    var objectIDindex = -1;
+                    var exitCode = -1;
                     ProcessStartInfo? psi = null;
 
-                    var dataLit = new List<string>();
+                    var dataLines = new List<string>();
 
                     var objectFormat = "\"obj:{0} 0 R\": {{ \"value\": {{ {1} }} }},";
                     var infoFormat = "\"/Info\": \"{0} 0 R\",";
                     var reMaxObjectId = new Regex(@"""maxobjectid""\s*:\s*(\d+)");
                     var maxObjectId = 0;
-                    var reTypeInfo = new Regex(@"^\s*""trailer""\s*:\s*\{\s*$");
+                    var reTrailer = new Regex(@"^\s*""trailer""\s*:\s*\{\s*$");
                     var trailerKeyIndex = 0;
                     var reValue = new Regex(@"^\s*""value""\s*:\s*\{\s*$");
                     var valueKeyIndex = 0;
@@ -1190,7 +1190,7 @@ namespace pdfCommandUtility2
                     var infoObjectCode = string.Empty;
 
                     // qpdf --json-object=trailer --json-output xxx.pdf
-                    objectIDindex = -1;
+                    exitCode = -1;
                     psi = new ProcessStartInfo()
                     {
                         FileName = qpdfModuleFileName,
@@ -1204,13 +1204,13 @@ namespace pdfCommandUtility2
                     {
                         p.Start();
                         Match? dataMatch = null;
-                        foreach (var lit in Library.IO.File.Iterate(p.StandardOutput))
+                        foreach (var line in Library.IO.File.Iterate(p.StandardOutput))
                         {
-                            dataLit.Add(lit);
+                            dataLines.Add(line);
 
                             if (string.IsNullOrWhiteSpace(infoObjectCode))
                             {
-                                dataMatch = reInfo.Match(lit);
+                                dataMatch = reInfo.Match(line);
                                 if (dataMatch.Success)
                                 {
                                     infoObjectCode = dataMatch.Groups[1].Value;
@@ -1219,29 +1219,29 @@ namespace pdfCommandUtility2
 
                             if (maxObjectId == 0)
                             {
-                                dataMatch = reMaxObjectId.Match(lit);
+                                dataMatch = reMaxObjectId.Match(line);
                                 if (dataMatch.Success)
                                 {
                                     maxObjectId = int.Parse(dataMatch.Groups[1].Value);
                                 }
                             }
 
-                            if ((trailerKeyIndex == 0) && reTypeInfo.IsMatch(lit))
+                            if ((trailerKeyIndex == 0) && reTrailer.IsMatch(line))
                             {
-                                trailerKeyIndex = dataLit.Count - 1;
+                                trailerKeyIndex = dataLines.Count - 1;
                             }
-                            if ((0 < trailerKeyIndex) && (valueKeyIndex == 0) && reValue.IsMatch(lit))
+                            if ((0 < trailerKeyIndex) && (valueKeyIndex == 0) && reValue.IsMatch(line))
                             {
-                                valueKeyIndex = dataLit.Count;
+                                valueKeyIndex = dataLines.Count;
                             }
                         }
                         p.WaitForExit();
-                        objectIDindex = p.ExitCode;
+                        exitCode = p.ExitCode;
                     }
 
-                    if (objectIDindex != 0)
+                    if (exitCode != 0)
                     {
-                        Result(25, $"qpdfモジュールによる文書プロパティの取得に失敗しました。(trailer情報の取得に失敗しました) '{pdfFileName}' '{normalizedPdfFileName}' exitCode: {objectIDindex}");
+                        Result(25, $"qpdfモジュールによる文書プロパティの取得に失敗しました。(trailer情報の取得に失敗しました) '{pdfFileName}' '{normalizedPdfFileName}' exitCode: {exitCode}");
                         return;
                     }
 
@@ -1270,9 +1270,9 @@ namespace pdfCommandUtility2
                                 using (var sw = new StreamWriter(tempFileName, false, new UTF8Encoding(false)))
                                 {
                                     var objectID = ((0 < maxObjectId) ? (maxObjectId + 1) : 65535);
-                                    dataLit.Insert(valueKeyIndex, string.Format(infoFormat, objectID));
-                                    dataLit.Insert(trailerKeyIndex, string.Format(objectFormat, objectID, getSetKeyValue()));
-                                    sw.Write(string.Join("\n", dataLit));
+                                    dataLines.Insert(valueKeyIndex, string.Format(infoFormat, objectID));
+                                    dataLines.Insert(trailerKeyIndex, string.Format(objectFormat, objectID, getSetKeyValue()));
+                                    sw.Write(string.Join("\n", dataLines));
                                 }
 
                                 psi = new ProcessStartInfo
@@ -1282,15 +1282,15 @@ namespace pdfCommandUtility2
                                     UseShellExecute = false,
                                     Arguments = $"\"{normalizedPdfFileName}\" \"--update-from-json={tempFileName}\" \"{jsonFileName}\""
                                 };
-                                objectIDindex = -1;
+                                exitCode = -1;
                                 using (var p = new Process() { StartInfo = psi })
                                 {
                                     p.Start();
                                     p.WaitForExit();
-                                    objectIDindex = p.ExitCode;
+                                    exitCode = p.ExitCode;
                                 }
 
-                                if (objectIDindex != 0)
+                                if (exitCode != 0)
                                 {
                                     Result(26, $"qpdfモジュールによる文書プロパティの設定に失敗しました。(trailer情報とInfo情報の書き込みに失敗しました) '{pdfFileName}' '{normalizedPdfFileName}'");
                                     return;
@@ -1314,11 +1314,11 @@ namespace pdfCommandUtility2
                         {
                             var entriesRe = new Regex(@"""/(.+)""\s*:\s*""(?:(.):(.*)|(.*))"",?");
 
-                            var infoLit = new List<string>();
+                            var infoLines = new List<string>();
 
                             valueKeyIndex = 0;
 
-                            objectIDindex = -1;
+                            exitCode = -1;
                             psi = new ProcessStartInfo { FileName = qpdfModuleFileName, CreateNoWindow = true, UseShellExecute = false };
                             psi.Arguments = $"\"{normalizedPdfFileName}\" \"--json-object={infoObjectCode}\" --json-output -";
                             psi.RedirectStandardOutput = true;
@@ -1326,14 +1326,14 @@ namespace pdfCommandUtility2
                             using (var p = new Process() { StartInfo = psi })
                             {
                                 p.Start();
-                                foreach (var lit in Library.IO.File.Iterate(p.StandardOutput))
+                                foreach (var line in Library.IO.File.Iterate(p.StandardOutput))
                                 {
-                                    var entriesMatch = entriesRe.Match(lit);
+                                    var entriesMatch = entriesRe.Match(line);
                                     if (entriesMatch.Success)
                                     {
                                         var key = entriesMatch.Groups[1].Value;
                                         var type = entriesMatch.Groups[2].Value;
-                                        var colorValue = entriesMatch.Groups[3].Value;
+                                        var typedValue = entriesMatch.Groups[3].Value;
                                         var value = entriesMatch.Groups[4].Value;
                                         if (string.IsNullOrWhiteSpace(type))
                                         {
@@ -1342,23 +1342,23 @@ namespace pdfCommandUtility2
                                         }
                                         else
                                         {
-                                            documentPropertyStrings[key] = colorValue;
+                                            documentPropertyStrings[key] = typedValue;
                                             documentPropertyTypes[key] = type;
                                         }
                                         continue;
                                     }
 
-                                    infoLit.Add(lit);
+                                    infoLines.Add(line);
                                     if ((valueKeyIndex == 0) && (0 < documentPropertyStrings.Count))
                                     {
-                                        valueKeyIndex = infoLit.Count - 1;
+                                        valueKeyIndex = infoLines.Count - 1;
                                     }
                                 }
                                 p.WaitForExit();
-                                objectIDindex = p.ExitCode;
+                                exitCode = p.ExitCode;
                             }
 
-                            if (objectIDindex != 0)
+                            if (exitCode != 0)
                             {
                                 Result(25, $"qpdfモジュールによる文書プロパティの取得に失敗しました。(Info情報の取得に失敗しました) '{pdfFileName}' '{normalizedPdfFileName}'");
                                 return;
@@ -1376,8 +1376,8 @@ namespace pdfCommandUtility2
 
                                 using (var sw = new StreamWriter(tempFileName, false, new UTF8Encoding(false)))
                                 {
-                                    infoLit.Insert(valueKeyIndex, getSetKeyValue());
-                                    sw.Write(string.Join("\n", infoLit));
+                                    infoLines.Insert(valueKeyIndex, getSetKeyValue());
+                                    sw.Write(string.Join("\n", infoLines));
                                 }
 
                                 psi = new ProcessStartInfo
@@ -1387,15 +1387,15 @@ namespace pdfCommandUtility2
                                     UseShellExecute = false
                                 };
                                 psi.Arguments = $"\"{normalizedPdfFileName}\" \"--update-from-json={tempFileName}\" \"{jsonFileName}\"";
-                                objectIDindex = -1;
+                                exitCode = -1;
                                 using (var p = new Process() { StartInfo = psi })
                                 {
                                     p.Start();
                                     p.WaitForExit();
-                                    objectIDindex = p.ExitCode;
+                                    exitCode = p.ExitCode;
                                 }
 
-                                if (objectIDindex != 0)
+                                if (exitCode != 0)
                                 {
                                     Result(26, $"qpdfモジュールによる文書プロパティの設定に失敗しました。(Info情報の書き込みに失敗しました) '{pdfFileName}' '{normalizedPdfFileName}'");
                                     return;
@@ -1421,7 +1421,7 @@ namespace pdfCommandUtility2
                 // PDFファイルオープン
                 //--------------------------------
                 FileStream? pdfFs = null;
-                Func<bool> streamOpenThread = () =>
+                Func<bool> openStream = () =>
                 {
                                     try
                                     {
@@ -1438,7 +1438,7 @@ namespace pdfCommandUtility2
                                     }
                                     return true;
                 };
-                Library.Standard.Retry(streamOpenThread);
+                Library.Standard.Retry(openStream);
                 if (pdfFs == null)
                 {
                     Result(11, "読み込みリトライ回数を超えました。指定されたPDFファイルは読み込めませんでした。 '" + (normalizedPdfFileName ?? pdfFileName) + "'");
@@ -1463,7 +1463,7 @@ namespace pdfCommandUtility2
                 {
                     using var document = PdfDocument.Open(pdfFs);
 
-                    Regex? ignoreList = new Regex(@"[\r\n]+");
+                    Regex? reLineBreak = new Regex(@"[\r\n]+");
                     Regex? reByte = new Regex(@"(?i:[0-9a-f]{2})");
                     Regex? reDateTimeValue = new Regex(@"^D:(\d{4})(\d{2})(\d{2})(\d{2})(\d{2})(\d{2})(?:([\+\-])(\d{2})'(\d{2})')?$");
 
@@ -1553,7 +1553,7 @@ namespace pdfCommandUtility2
                                         // DocumentPropertyのみ
                                         continue;
                                     }
-                                    sw.WriteLine("\t" + key + "\t" + ignoreList.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
+                                    sw.WriteLine("\t" + key + "\t" + reLineBreak.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
                                 }
 
                                 // CustomProperty
@@ -1563,7 +1563,7 @@ namespace pdfCommandUtility2
                                     if (isCustomProperty(key))
                                     {
                                         // カスタムプロパティのみ
-                                        sw.WriteLine("\t" + key + "\t" + ignoreList.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
+                                        sw.WriteLine("\t" + key + "\t" + reLineBreak.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
                                     }
                                 }
                             }
@@ -1587,25 +1587,25 @@ namespace pdfCommandUtility2
                                 }
                                 foreach (var pageNoItem in Library.Standard.Enumerate(pageNos, start: 0))
                                 {
-                                    var (pageIndex, tempPageNo) = pageNoItem;
-                                    var pageNo = tempPageNo - 1;
-                                    var textExtractionMode = (0 < textExtractionPageNos.Count) ? textExtractionModes[pageIndex] : ((0 < textExtractionModes.Count) ? textExtractionModes[0] : TextExtractionMode.Text);
-                                    var textExtractionAreas = (0 < textExtractionPageNos.Count) ? textExtractionAreasInfos[pageIndex] : ((0 < textExtractionAreasInfos.Count) ? textExtractionAreasInfos[0] : null);
+                                    var (index, pageNo) = pageNoItem;
+                                    var pageIndex = pageNo - 1;
+                                    var textExtractionMode = (0 < textExtractionPageNos.Count) ? textExtractionModes[index] : ((0 < textExtractionModes.Count) ? textExtractionModes[0] : TextExtractionMode.Text);
+                                    var textExtractionAreas = (0 < textExtractionPageNos.Count) ? textExtractionAreasInfos[index] : ((0 < textExtractionAreasInfos.Count) ? textExtractionAreasInfos[0] : null);
                                     if (!string.IsNullOrWhiteSpace(userDataFormatType))
                                     {
                                         textExtractionMode = TextExtractionMode.TextPosition;
                                     }
 
-                                    if (document.Pages.Count < tempPageNo)
+                                    if (document.Pages.Count < pageNo)
                                     {
                                         // ページ無し
                                         continue;
                                     }
                                     if (debug && (debugLog != null))
                                     {
-                                        var page = document.Pages[pageNo];
-                                        debugLog.WriteLine("pageNo: " + tempPageNo);
-                                        debugLog.WriteLine("pageIndex: " + pageNo);
+                                        var page = document.Pages[pageIndex];
+                                        debugLog.WriteLine("pageNo: " + pageNo);
+                                        debugLog.WriteLine("pageIndex: " + pageIndex);
                                         debugLog.WriteLine("page.MediaBox.Width: " + page.MediaBox.Width);
                                         debugLog.WriteLine("page.MediaBox.Height: " + page.MediaBox.Height);
                                         debugLog.WriteLine("page.MediaBox.Width (mm): " + PointToMillimeter((float)page.MediaBox.Width));
@@ -1613,9 +1613,9 @@ namespace pdfCommandUtility2
                                         debugLog.WriteLine("textExtractionMode: " + textExtractionMode);
                                         debugLog.WriteLine("");
                                     }
-                                    sw.WriteLine("\t" + tempPageNo);
+                                    sw.WriteLine("\t" + pageNo);
 
-                                    IEnumerable<string> texts = extractText(document, document.Pages[pageNo], textExtractionMode, textExtractionAreas);
+                                    IEnumerable<string> texts = extractText(document, document.Pages[pageIndex], textExtractionMode, textExtractionAreas);
                                     if (convertKangxiRadicalsToCjkUnifiedIdeographsSw)
                                     {
                                         texts = KangxiRadicalsToCjkUnifiedIdeographs(texts);
@@ -1626,10 +1626,10 @@ namespace pdfCommandUtility2
                                         case "xy":
                                             // X座標とY座標の値で纏める→ {XCoordinate: {YCoordinate: Text}} したコレクション
                                             var info = new Dictionary<decimal, Dictionary<decimal, string>>();
-                                            foreach (var lit in texts)
+                                            foreach (var line in texts)
                                             {
                                                 // {X座標}\t{Y座標}\t{幅}\t{高さ}\t{テキスト}
-                                                var values = lit.Split("\t");
+                                                var values = line.Split("\t");
                                                 if (values.Length < 5)
                                                 {
                                                     continue;
@@ -1664,9 +1664,9 @@ namespace pdfCommandUtility2
                                             //	    Y	Y座標
                                             //	    Width	幅
                                             //	    Height	高さ
-                                            foreach (var (no, lit) in Library.Standard.Enumerate(texts, start: 0))
+                                            foreach (var (no, line) in Library.Standard.Enumerate(texts, start: 0))
                                             {
-                                                var values = lit.Split("\t");
+                                                var values = line.Split("\t");
                                                 if (values.Length < 5)
                                                 {
                                                     continue;
@@ -1697,12 +1697,12 @@ namespace pdfCommandUtility2
                                                 case TextExtractionMode.TextPosition:
                                                     var itemDelimiter = "[!CrLf]";
                                                     var tabDelimiter = "[!Tab]";
-                                                    var lits = new List<string>();
-                                                    foreach (var lit in texts)
+                                                    var lines = new List<string>();
+                                                    foreach (var line in texts)
                                                     {
-                                                        lits.Add(lit.Replace("\t", tabDelimiter));
+                                                        lines.Add(line.Replace("\t", tabDelimiter));
                                                     }
-                                                    allText = string.Join(itemDelimiter, lits) + itemDelimiter;
+                                                    allText = string.Join(itemDelimiter, lines) + itemDelimiter;
                                                     break;
                                                 default:
                                                     allText = "";
@@ -1731,7 +1731,7 @@ namespace pdfCommandUtility2
                                         // カスタムプロパティのみ
                                         continue;
                                     }
-                                    sw.WriteLine(key + "\t" + ignoreList.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
+                                    sw.WriteLine(key + "\t" + reLineBreak.Replace(convertQpdfJsonValue(documentPropertyTypes[key], value), ""));
                                 }
                             }
                         }
@@ -1778,9 +1778,9 @@ namespace pdfCommandUtility2
                                         sw.WriteLine(string.Join("\t", texts));
                                         break;
                                     case TextExtractionMode.TextPosition:
-                                        foreach (var lit in texts)
+                                        foreach (var line in texts)
                                         {
-                                            sw.WriteLine(lit);
+                                            sw.WriteLine(line);
                                         }
                                         break;
                                 }
@@ -1926,12 +1926,12 @@ namespace pdfCommandUtility2
                                 List<string>? oldCaptures = null;
                                 foreach (var (pageIndex, page) in Library.Standard.Enumerate(document.Pages, start: 0))
                                 {
-                                    var lit = extractText(document, page, textExtractionMode, textExtractionAreas);
+                                    var texts = extractText(document, page, textExtractionMode, textExtractionAreas);
                                     if (convertKangxiRadicalsToCjkUnifiedIdeographsSw)
                                     {
-                                        lit = KangxiRadicalsToCjkUnifiedIdeographs(lit);
+                                        texts = KangxiRadicalsToCjkUnifiedIdeographs(texts);
                                     }
-                                    var match = paginationTextMatchingRe.Match(string.Join((textExtractionMode == TextExtractionMode.Text) ? "\t" : "\n", lit));
+                                    var match = paginationTextMatchingRe.Match(string.Join((textExtractionMode == TextExtractionMode.Text) ? "\t" : "\n", texts));
                                     if (match.Success)
                                     {
                                         var newCaptures = new List<string>();
@@ -2125,7 +2125,7 @@ namespace pdfCommandUtility2
                             }
 
                             FileStream? bundlePdfFs = null;
-                            streamOpenThread = () =>
+                            openStream = () =>
                             {
                                                 try
                                                 {
@@ -2142,7 +2142,7 @@ namespace pdfCommandUtility2
                                                 }
                                                 return true;
                             };
-                            Library.Standard.Retry(streamOpenThread);
+                            Library.Standard.Retry(openStream);
                             if (bundlePdfFs == null)
                             {
                                 Result(11, "読み込みリトライ回数を超えました。指定されたPDFファイルは読み込めませんでした。 '" + bundlePdfFileName + "'");
@@ -2179,7 +2179,7 @@ namespace pdfCommandUtility2
 
                         {
                             // ページ削除
-                            var removePageNum = false;
+                            var pageRemoved = false;
                             if (removedPageInfo != null)
                             {
                                 if (debug && (debugLog != null))
@@ -2190,9 +2190,9 @@ namespace pdfCommandUtility2
                                 {
                                     // 削除
                                     document.Pages.RemoveAt(pageNo - 1);
-                                    if (!removePageNum)
+                                    if (!pageRemoved)
                                     {
-                                        removePageNum = true;
+                                        pageRemoved = true;
                                     }
                                     if (debug && (debugLog != null))
                                     {
@@ -2206,7 +2206,7 @@ namespace pdfCommandUtility2
                             }
 
                             // 変更が存在
-                            if ((0 < addCustomPropertyCount) || (0 < removeCustomPropertyCount) || dirtyPageExists || removePageNum)
+                            if ((0 < addCustomPropertyCount) || (0 < removeCustomPropertyCount) || dirtyPageExists || pageRemoved)
                             {
                                 tempStandardFileName = Path.GetTempFileName();
                                 tempIncrementalFileName = Path.GetTempFileName();
@@ -2233,7 +2233,7 @@ namespace pdfCommandUtility2
                                         debugLog.WriteLine("インクリメンタルモード保存: OK");
                                     }
 
-                                    if ((0 < addCustomPropertyCount) || (0 < removeCustomPropertyCount) || removePageNum)
+                                    if ((0 < addCustomPropertyCount) || (0 < removeCustomPropertyCount) || pageRemoved)
                                     {
                                         // 保存後のPDFファイルを正規化
                                         tempIncrementalFileName = normalizePdf(tempIncrementalFileName, "");
@@ -2724,10 +2724,10 @@ namespace pdfCommandUtility2
                     list.Add(Regex.Replace(text, @"[\uD800-\uDBFF][\uDC00-\uDFFF]|.", m =>
                     {
                         var c = 1 < m.Groups[0].Value.Length ? char.ConvertToUtf32(m.Groups[0].Value, 0) : m.Groups[0].Value[0];
-                        if (UnorderedMap.ContainsKey(c))
+                        if (KangxiRadicalsToCjkUnifiedIdeographsMap.ContainsKey(c))
                         {
                             converted = true;
-                            return char.ConvertFromUtf32(UnorderedMap[c]);
+                            return char.ConvertFromUtf32(KangxiRadicalsToCjkUnifiedIdeographsMap[c]);
                         }
                         return m.Groups[0].Value;
                     }));
@@ -2943,7 +2943,7 @@ namespace pdfCommandUtility2
         /// <summary>
         /// 康煕部首 → CJK統合漢字の対応表
         /// </summary>
-        private static readonly Dictionary<int, int> UnorderedMap = new Dictionary<int, int>()
+        private static readonly Dictionary<int, int> KangxiRadicalsToCjkUnifiedIdeographsMap = new Dictionary<int, int>()
             {
                 [12176] = 34915, [12032] = 19968, [12155] = 32701, [12204] = 38632, [12165] = 33276, [12128] = 29916,
                 [12009] = 40644, [12036] = 20057, [12211] = 38899, [12117] = 28779, [12146] = 31166, [12185] = 35997,
