@@ -821,9 +821,8 @@ namespace pdfCommandUtility2
                             && (0 < switches[Program.SWITCH_TEXT_EXTRACTION_AREA].Count))
                     {
                         var regex = new Regex(@"\s*(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)");
-                        foreach (var item in Library.Standard.Enumerate(switches[Program.SWITCH_TEXT_EXTRACTION_AREA], start: 0))
+                        foreach (var (index, text) in Library.Standard.Enumerate(switches[Program.SWITCH_TEXT_EXTRACTION_AREA], start: 0))
                         {
-                            var (index, text) = item;
                             List<TextExtractionArea?>? targetAreasInfo = null;
 
                             if (index < textExtractionAreasInfos.Count) { targetAreasInfo = textExtractionAreasInfos[index]; }
@@ -877,9 +876,8 @@ namespace pdfCommandUtility2
                             && (0 < switches[Program.SWITCH_TEXT_EXTRACTION_AREA_TOLERANCE].Count))
                     {
                         var regex = new Regex(@"\s*(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)\s+(\d+(?:\.\d+)?)");
-                        foreach (var item in Library.Standard.Enumerate(switches[Program.SWITCH_TEXT_EXTRACTION_AREA_TOLERANCE], start: 0))
+                        foreach (var (index, text) in Library.Standard.Enumerate(switches[Program.SWITCH_TEXT_EXTRACTION_AREA_TOLERANCE], start: 0))
                         {
-                            var (index, text) = item;
                             List<TextExtractionArea?>? targetAreasInfo = null;
 
                             if (index < textExtractionAreasInfos.Count) { targetAreasInfo = textExtractionAreasInfos[index]; }
@@ -1585,9 +1583,8 @@ namespace pdfCommandUtility2
                                 {
                                     pageNos = textExtractionPageNos;
                                 }
-                                foreach (var pageNoItem in Library.Standard.Enumerate(pageNos, start: 0))
+                                foreach (var (index, pageNo) in Library.Standard.Enumerate(pageNos, start: 0))
                                 {
-                                    var (index, pageNo) = pageNoItem;
                                     var pageIndex = pageNo - 1;
                                     var textExtractionMode = (0 < textExtractionPageNos.Count) ? textExtractionModes[index] : ((0 < textExtractionModes.Count) ? textExtractionModes[0] : TextExtractionMode.Text);
                                     var textExtractionAreas = (0 < textExtractionPageNos.Count) ? textExtractionAreasInfos[index] : ((0 < textExtractionAreasInfos.Count) ? textExtractionAreasInfos[0] : null);
@@ -1737,10 +1734,8 @@ namespace pdfCommandUtility2
                         }
 
                         // テキスト抽出
-                        foreach (var item in Library.Standard.Enumerate(textExtractionFileNames, start: 0))
+                        foreach (var (index, textExtractionFileName) in Library.Standard.Enumerate(textExtractionFileNames, start: 0))
                         {
-                            var (index, textExtractionFileName) = item;
-
                             var pageNo = textExtractionPageNos[index];
                             var pageIndex = pageNo - 1;
                             var textExtractionMode = textExtractionModes[index];
